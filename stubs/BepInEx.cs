@@ -41,8 +41,11 @@ namespace BepInEx.Configuration
         {
             var section = "";
             foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
+            {
+                var pair = line.Split('=', 2);
                 if (line.StartsWith("[")) section = line.Trim('[', ']', ' ');
-                else if (line.Contains('=') && !line.StartsWith("#")) _values[section + "." + line.Split('=')[0].Trim()] = line.Split('=', 2)[1].Trim();
+                else if (pair.Length == 2 && !line.StartsWith("#")) _values[section + "." + pair[0].Trim()] = pair[1].Trim();
+            }
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
